@@ -75,8 +75,16 @@ public static class Program
             .AddSingleton<IActiveMachineDefinition>(new ActiveMachineDefinition(machineDefinition))
             .AddSingleton<IRegionManager>(new RegionManager(container));
         var module = new AutomationModule();
-        // The dashboard view is registered by type only; building it would need WPF, which Mono lacks.
-        module.RegisterTypes(container);
+        try
+        {
+            module.RegisterTypes(container);
+        }
+        catch (FileNotFoundException ex) when (ex.FileName.StartsWith("PresentationFramework"))
+        {
+            // Mono has no WPF, so its last step, the dashboard view's registration, may fail to load;
+            // everything else is in the container by then.
+            Console.WriteLine("WPF is missing here: the dashboard view is not registered, its view model is.");
+        }
         module.OnInitialized(container);
         return container;
     }
