@@ -1,3 +1,4 @@
+using Prism.Ioc;
 using Prism.Navigation.Regions;
 using SDM.Core.Abstractions;
 using Stubs.Devices;
@@ -26,6 +27,15 @@ public class DashboardTests
         }
 
         public Task DisconnectAsync() => Task.CompletedTask;
+    }
+
+    /// <summary>The region and page that the SECS/GEM plug-in would bring.</summary>
+    private static Region AddSecsGemRegion(Container container)
+    {
+        container.RegisterForNavigation<SecsGemPage, object>("Automation.SecsGem");
+        var region = new Region("AutomationConnectorRegion");
+        container.Resolve<IRegionManager>().Regions.Add(region);
+        return region;
     }
 
     [Fact]
@@ -62,7 +72,7 @@ public class DashboardTests
         var dashboard = container.OpenDashboard();
         dashboard.SelectedConnector = dashboard.Connectors[0];
 
-        dashboard.OnNavigatedTo(new NavigationContext(null, "Automation.Dashboard"));
+        dashboard.OnNavigatedTo(new NavigationContext());
         Assert.Equal("SecsGem", dashboard.SelectedConnector.ConnectorId);
 
         var withoutSaved = Host.Load();
@@ -126,9 +136,7 @@ public class DashboardTests
     public void Selecting_SecsGem_opens_its_sub_page_once_the_dispatcher_runs()
     {
         var container = Host.Load();
-        container.RegisterForNavigation<SecsGemPage, object>("Automation.SecsGem");
-        var region = new Region("AutomationConnectorRegion");
-        container.Resolve<IRegionManager>().Regions.Add(region);
+        var region = AddSecsGemRegion(container);
         container.Register(new StandInConnector());
 
         container.OpenDashboard();
@@ -142,9 +150,7 @@ public class DashboardTests
     public void No_sub_page_after_leaving_the_dashboard_or_for_another_connector()
     {
         var container = Host.Load();
-        container.RegisterForNavigation<SecsGemPage, object>("Automation.SecsGem");
-        var region = new Region("AutomationConnectorRegion");
-        container.Resolve<IRegionManager>().Regions.Add(region);
+        var region = AddSecsGemRegion(container);
         var service = container.Register(Host.Other());
 
         var dashboard = container.OpenDashboard();
@@ -152,8 +158,8 @@ public class DashboardTests
         Assert.Null(region.ActivePage);
 
         service.Register(new StandInConnector());
-        dashboard.OnNavigatedTo(new NavigationContext(null, "Automation.Dashboard"));
-        dashboard.OnNavigatedFrom(new NavigationContext(null, "Elsewhere"));
+        dashboard.OnNavigatedTo(new NavigationContext());
+        dashboard.OnNavigatedFrom(new NavigationContext());
         Host.RunDispatcher();
         Assert.Null(region.ActivePage);
     }

@@ -32,7 +32,7 @@ internal static class Host
     public static AutomationDashboardViewModel OpenDashboard(this Container container)
     {
         var dashboard = container.Resolve<AutomationDashboardViewModel>();
-        dashboard.OnNavigatedTo(new NavigationContext(null, "Automation.Dashboard"));
+        dashboard.OnNavigatedTo(new NavigationContext());
         return dashboard;
     }
 

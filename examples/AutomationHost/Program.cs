@@ -37,7 +37,7 @@ public static class Program
         try
         {
             var dashboard = container.Resolve<AutomationDashboardViewModel>();
-            dashboard.OnNavigatedTo(new NavigationContext(null, "Automation.Dashboard"));
+            dashboard.OnNavigatedTo(new NavigationContext());
             foreach (var item in dashboard.Connectors)
             {
                 Console.WriteLine($"{item.DisplayName} [{item.ConnectorTypeLabel}] {item.Description} - {item.StatusText}");

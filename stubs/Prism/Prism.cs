@@ -86,11 +86,8 @@ namespace Prism.Navigation.Regions
         bool KeepAlive { get; }
     }
 
-    public sealed class NavigationContext(Region region, string target)
+    public sealed class NavigationContext
     {
-        public Region Region { get; } = region;
-
-        public string Target { get; } = target;
     }
 
     public sealed class RegionPage(string name, object view, object viewModel)
@@ -154,7 +151,7 @@ namespace Prism.Navigation.Regions
                 return;
             }
 
-            var context = new NavigationContext(region, target);
+            var context = new NavigationContext();
             var page = region.Views.FirstOrDefault(p => p.Name == target &&
                 (p.ViewModel as INavigationAware)?.IsNavigationTarget(context) != false);
             if (page is null)
