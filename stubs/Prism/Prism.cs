@@ -30,8 +30,6 @@ namespace Prism.Ioc
     public interface IContainerProvider
     {
         T Resolve<T>();
-
-        object Resolve(Type type);
     }
 
     public interface IContainerRegistry
