@@ -57,20 +57,13 @@ public sealed class AutomationConnectorItemViewModel : ObservableObject
     public IAutomationConnector Connector => _connector;
 
     /// <summary>
-    /// Copies the connector's current state. StatusText is raised in both branches, so the text
-    /// also refreshes when the state stays the same, for example after a language change.
+    /// Copies the connector's current state. StatusText is always raised, so the text also
+    /// refreshes when the state stays the same, for example after a language change.
     /// </summary>
     public void RefreshState()
     {
-        var changed = SetProperty(ref _isConnected, _connector.IsConnected, nameof(IsConnected));
-        if (!changed)
-        {
-            OnPropertyChanged(nameof(StatusText));
-        }
-        else
-        {
-            OnPropertyChanged(nameof(StatusText));
-        }
+        SetProperty(ref _isConnected, _connector.IsConnected, nameof(IsConnected));
+        OnPropertyChanged(nameof(StatusText));
     }
 
     /// <summary>
